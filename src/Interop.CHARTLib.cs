@@ -99,6 +99,39 @@ namespace CHARTLib
         }
 
         /// <summary>
+        /// Unadvises every sink, releases the connection point and clears both fields; does
+        /// nothing when not connected.
+        /// </summary>
+        public void Finalize()
+        {
+            lock (this)
+            {
+                if (m_ConnectionPoint != null)
+                {
+                    foreach (_DChartEvents_SinkHelper helper in m_aEventSinkHelpers)
+                    {
+                        m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject(m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            }
+        }
+
+        event _DChartEvents_CallEventHandler _DChartEvents_Event.Call
+        {
+            add { add_Call(value); }
+            remove { remove_Call(value); }
+        }
+
+        event _DChartEvents_SelectItemChangedEventHandler _DChartEvents_Event.SelectItemChanged
+        {
+            add { add_SelectItemChanged(value); }
+            remove { remove_SelectItemChanged(value); }
+        }
+
+        /// <summary>
         /// Looks up the connection point for the outgoing interface and starts an empty sink list.
         /// </summary>
         private void Init()
@@ -287,6 +320,14 @@ namespace CHARTLib
     }
 
     /// <summary>
+    /// Coclass interface: `new Chart()` creates a `ChartClass`; it shares the Guid of `_DChart`.
+    /// </summary>
+    [ComImport, Guid("3BF20BAB-29B3-4082-8886-BF98C86B8CEB"), CoClass(typeof(ChartClass))]
+    public interface Chart : _DChart, _DChartEvents_Event
+    {
+    }
+
+    /// <summary>
     /// Creating this class with `new` asks COM to create the control with the class `Guid`; the
     /// source-interface string names `_DChartEvents` and ends in two null characters.
     /// </summary>
@@ -329,6 +370,8 @@ namespace CHARTLib
         /// </summary>
         [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall), DispId(0x11)]
         public virtual extern bool ExportToPicture([MarshalAs(UnmanagedType.BStr)] string sFileName);
+        public virtual extern event _DChartEvents_CallEventHandler Call;
+        public virtual extern event _DChartEvents_SelectItemChangedEventHandler SelectItemChanged;
     }
 
     /// <summary>
@@ -403,6 +446,17 @@ namespace CHARTLib
         void Call([MarshalAs(UnmanagedType.BStr)] ref string cId, enumElementType nType);
         [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall), DispId(2)]
         void SelectItemChanged([MarshalAs(UnmanagedType.BStr)] ref string cId, enumElementType nType);
+    }
+
+    /// <summary>
+    /// Managed events of the control; the attribute names the provider that joins them to the
+    /// connection point of `_DChartEvents`.
+    /// </summary>
+    [ComEventInterface(typeof(_DChartEvents), typeof(_DChartEvents_EventProvider)), TypeLibType(TypeLibTypeFlags.FHidden), ComVisible(false)]
+    public interface _DChartEvents_Event
+    {
+        event _DChartEvents_CallEventHandler Call;
+        event _DChartEvents_SelectItemChangedEventHandler SelectItemChanged;
     }
 
     /// <summary>
