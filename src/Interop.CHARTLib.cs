@@ -53,19 +53,19 @@ namespace CHARTLib
         /// Forwards the event to the stored delegate; on a sink made for the other event the
         /// delegate is null and the call does nothing.
         /// </summary>
-        public void Call(ref string a, enumElementType b)
+        public void Call(ref string cId, enumElementType nType)
         {
             if (m_CallDelegate != null)
             {
-                m_CallDelegate(ref a, b);
+                m_CallDelegate(ref cId, nType);
             }
         }
 
-        public void SelectItemChanged(ref string a, enumElementType b)
+        public void SelectItemChanged(ref string cId, enumElementType nType)
         {
             if (m_SelectItemChangedDelegate != null)
             {
-                m_SelectItemChangedDelegate(ref a, b);
+                m_SelectItemChangedDelegate(ref cId, nType);
             }
         }
     }
@@ -152,7 +152,7 @@ namespace CHARTLib
         /// Each call creates and advises its own sink, so adding the same delegate twice runs the
         /// handler twice per event.
         /// </summary>
-        public void add_Call(_DChartEvents_CallEventHandler _param1)
+        public void add_Call(_DChartEvents_CallEventHandler handler)
         {
             lock (this)
             {
@@ -166,12 +166,12 @@ namespace CHARTLib
                 // The cookie must be stored before the sink goes into the list, because removal
                 // relies on it.
                 sink.m_dwCookie = num;
-                sink.m_CallDelegate = _param1;
+                sink.m_CallDelegate = handler;
                 m_aEventSinkHelpers.Add(sink);
             }
         }
 
-        public void add_SelectItemChanged(_DChartEvents_SelectItemChangedEventHandler _param1)
+        public void add_SelectItemChanged(_DChartEvents_SelectItemChangedEventHandler handler)
         {
             lock (this)
             {
@@ -183,16 +183,16 @@ namespace CHARTLib
                 int num = 0;
                 m_ConnectionPoint.Advise(sink, out num);
                 sink.m_dwCookie = num;
-                sink.m_SelectItemChangedDelegate = _param1;
+                sink.m_SelectItemChangedDelegate = handler;
                 m_aEventSinkHelpers.Add(sink);
             }
         }
 
         /// <summary>
-        /// Detaches the first sink whose delegate equals `_param1`; delegate equality compares
+        /// Detaches the first sink whose delegate equals `handler`; delegate equality compares
         /// target and method, so a separately built delegate for the same method also matches.
         /// </summary>
-        public void remove_Call(_DChartEvents_CallEventHandler _param1)
+        public void remove_Call(_DChartEvents_CallEventHandler handler)
         {
             lock (this)
             {
@@ -206,7 +206,7 @@ namespace CHARTLib
                         _DChartEvents_SinkHelper helper = (_DChartEvents_SinkHelper)m_aEventSinkHelpers[i];
                         // Sinks made by `add_SelectItemChanged` have a null call delegate and are
                         // skipped here.
-                        if ((helper.m_CallDelegate != null) && helper.m_CallDelegate.Equals(_param1))
+                        if ((helper.m_CallDelegate != null) && helper.m_CallDelegate.Equals(handler))
                         {
                             m_aEventSinkHelpers.RemoveAt(i);
                             // After `Unadvise` the control stops calling this sink.
@@ -233,7 +233,7 @@ namespace CHARTLib
         /// Mirrors `remove_Call` for the selection event, with the same release of the connection
         /// when the list empties.
         /// </summary>
-        public void remove_SelectItemChanged(_DChartEvents_SelectItemChangedEventHandler _param1)
+        public void remove_SelectItemChanged(_DChartEvents_SelectItemChangedEventHandler handler)
         {
             lock (this)
             {
@@ -243,7 +243,7 @@ namespace CHARTLib
                     for (int i = 0; i < count; i++)
                     {
                         _DChartEvents_SinkHelper helper = (_DChartEvents_SinkHelper)m_aEventSinkHelpers[i];
-                        if ((helper.m_SelectItemChangedDelegate != null) && helper.m_SelectItemChangedDelegate.Equals(_param1))
+                        if ((helper.m_SelectItemChangedDelegate != null) && helper.m_SelectItemChangedDelegate.Equals(handler))
                         {
                             m_aEventSinkHelpers.RemoveAt(i);
                             m_ConnectionPoint.Unadvise(helper.m_dwCookie);
