@@ -161,11 +161,9 @@ namespace CHARTLib
                     Init();
                 }
                 _DChartEvents_SinkHelper sink = new _DChartEvents_SinkHelper();
-                int num = 0;
-                m_ConnectionPoint.Advise(sink, out num);
                 // The cookie must be stored before the sink goes into the list, because removal
                 // relies on it.
-                sink.m_dwCookie = num;
+                m_ConnectionPoint.Advise(sink, out sink.m_dwCookie);
                 sink.m_CallDelegate = handler;
                 m_aEventSinkHelpers.Add(sink);
             }
@@ -180,9 +178,7 @@ namespace CHARTLib
                     Init();
                 }
                 _DChartEvents_SinkHelper sink = new _DChartEvents_SinkHelper();
-                int num = 0;
-                m_ConnectionPoint.Advise(sink, out num);
-                sink.m_dwCookie = num;
+                m_ConnectionPoint.Advise(sink, out sink.m_dwCookie);
                 sink.m_SelectItemChangedDelegate = handler;
                 m_aEventSinkHelpers.Add(sink);
             }
