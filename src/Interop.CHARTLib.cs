@@ -137,10 +137,8 @@ namespace CHARTLib
         private void Init()
         {
             IConnectionPoint ret = null;
-            // Interface id of the event source, built from a 16-byte array.
-            Guid guid = new Guid(new byte[] { 
-                0xb6, 0xe7, 0x23, 0x4f, 0x59, 0xe8, 9, 0x43, 0xb6, 0x60, 0x10, 180, 0x99, 0xe8, 0x95, 0xda
-             });
+            // Interface id of the event source.
+            Guid guid = typeof(_DChartEvents).GUID;
             // The ComTypes declaration returns no HRESULT, so a failed lookup surfaces as an
             // exception and the provider stays unconnected.
             m_ConnectionPointContainer.FindConnectionPoint(ref guid, out ret);
